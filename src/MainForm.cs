@@ -405,7 +405,10 @@ namespace MideRia
         /// <param name="e">イベント引数</param>
         private void ToolStripMenuItemExit_Click(object sender, EventArgs e)
         {
-            Application.Exit();         // フォーム閉じる時にMainForm_FormClosedが呼ばれて終了する
+            // Under Mono, Application.Exit does not raise FormClosed, so the form is closed instead,
+            // and a tray icon still docked at exit keeps the process alive for some 40 seconds.
+            notifyIcon.Visible = false;
+            Close();                    // フォーム閉じる時にMainForm_FormClosedが呼ばれて終了する
         }
         private void MainForm_Shown(object sender, EventArgs e)
         {

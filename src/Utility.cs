@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -34,6 +33,7 @@ namespace MideRia
         private static string m_ShopConnectionString;
 
         private static readonly object m_LogLock = new object();
+        private static FileStream m_InstanceLock;
 
         /// <summary>
         /// MideRia.exeと同じフォルダのLogフォルダへ、1日1ファイルでログを追記する。
@@ -52,11 +52,22 @@ namespace MideRia
         }
 
         /// <summary>
-        /// 同じ名前のプロセスが他に起動していればtrue。
+        /// このフォルダのMideRiaが他に起動していればtrue。起動中のプロセスはMideRia.lockをロックし続ける。
+        /// (Monoでは他のプロセス名がmonoになり、プロセス名では判別できない)
         /// </summary>
         public static bool PrevInstance()
         {
-            return Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length > 1;
+            m_InstanceLock = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MideRia.lock"),
+                FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            try
+            {
+                m_InstanceLock.Lock(0, 1);
+                return false;
+            }
+            catch (IOException)
+            {
+                return true;
+            }
         }
 
         /// <summary>
