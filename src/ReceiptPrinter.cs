@@ -1241,13 +1241,15 @@ namespace MideRia
                 length = byts.Length - startIndex;
             }
 
-            string str = sjisEnc.GetString(byts, startIndex, length);
+            // Mono's Shift_JIS decoder follows the half character at the end of a run with an extra
+            // '\0', so each decoded run is trimmed of it; the half character itself stays.
+            string str = sjisEnc.GetString(byts, startIndex, length).TrimEnd('\0');
                   
             // Decoding bytes 0 to startIndex gives as many characters as reach the start byte, so
             // the last of them in value is the character that holds that byte. If the slice's
             // first character differs from it, the slice began inside a double-byte character, and
             // that first decoded character is dropped.
-            string str1 = sjisEnc.GetString(byts, 0, startIndex + 1);
+            string str1 = sjisEnc.GetString(byts, 0, startIndex + 1).TrimEnd('\0');
             char ch = value[str1.Length - 1];
             if ((0 < str.Length) && (ch != str[0]))
             {
@@ -1257,7 +1259,7 @@ namespace MideRia
             // The end gets the same test. The character of value that holds the slice's last byte
             // must match the slice's last character; otherwise the trailing partial character is
             // dropped.
-            string str2 = sjisEnc.GetString(byts, 0, startIndex + length);
+            string str2 = sjisEnc.GetString(byts, 0, startIndex + length).TrimEnd('\0');
             char ch2 = value[str2.Length - 1];
             if ((0 < str.Length) && (ch2 != str[str.Length - 1]))
             {
