@@ -10,23 +10,21 @@ using System.Text;
 namespace Microsoft.PointOfService
 {
     public enum DeviceType { PosPrinter, CashDrawer }
-    public enum ErrorCode { Success, Closed, Claimed, NotClaimed, Disabled, Illegal, Failure }
-    public enum HealthCheckLevel { Internal, External, Interactive }
-    public enum PrinterStation { None, Journal, Receipt, Slip }
+    public enum ErrorCode { Closed, NotClaimed, Disabled, Illegal, Failure }
+    public enum HealthCheckLevel { Internal }
+    public enum PrinterStation { Receipt }
     public enum PrinterTransactionControl { Transaction, Normal }
-    public enum PrintRotation { Normal, Right90, Left90, Rotate180 }
-    public enum PowerReporting { None, Standard, Advanced }
+    public enum PrintRotation { Normal, Right90 }
+    public enum PowerReporting { None }
     public enum PowerNotification { Disabled, Enabled }
 
     public class DeviceInfo
     {
-        public DeviceType Type { get; private set; }
-        public string LogicalName { get; private set; }
+        internal DeviceType Type { get; private set; }
 
-        internal DeviceInfo(DeviceType type, string logicalName)
+        internal DeviceInfo(DeviceType type)
         {
             Type = type;
-            LogicalName = logicalName;
         }
     }
 
@@ -34,7 +32,7 @@ namespace Microsoft.PointOfService
     {
         public DeviceInfo GetDevice(DeviceType type, string logicalName)
         {
-            return new DeviceInfo(type, logicalName);
+            return new DeviceInfo(type);
         }
 
         public PosCommon CreateInstance(DeviceInfo device)

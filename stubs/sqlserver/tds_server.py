@@ -105,10 +105,7 @@ def text(raw, collation):
 def read_value(r):
     """One RPC parameter value, after its TYPE_INFO."""
     kind = r.unpack("B")
-    fixed = {0x30: "<B", 0x32: "<B", 0x34: "<h", 0x38: "<i", 0x7F: "<q", 0x3E: "<d"}
-    if kind in fixed:
-        return r.unpack(fixed[kind])
-    if kind in (0x26, 0x68, 0x6D, 0x6F):                    # INTN, BITN, FLTN, DATETIMN
+    if kind in (0x26, 0x6F):                                # INTN, DATETIMN
         r.take(1)
         size = r.unpack("B")
         raw = r.take(size)
@@ -116,10 +113,6 @@ def read_value(r):
             return None
         if kind == 0x26:
             return int.from_bytes(raw, "little", signed=True)
-        if kind == 0x68:
-            return raw != b"\x00"
-        if kind == 0x6D:
-            return struct.unpack("<d" if size == 8 else "<f", raw)[0]
         days, ticks = struct.unpack("<iI", raw)
         return EPOCH + datetime.timedelta(days=days, milliseconds=round(ticks * 10 / 3))
     if kind in (0x6A, 0x6C):                                # DECIMALN, NUMERICN
@@ -218,10 +211,6 @@ def column(description, rows, index):
             ticks = round((delta.seconds + delta.microseconds / 1e6) * 300)
             return b"\x08" + struct.pack("<iI", delta.days, ticks)
         return struct.pack("BB", 0x6F, 8), encode
-    if oid == 16:
-        return struct.pack("BB", 0x68, 1), lambda v: struct.pack("BB", 1, int(v))
-    if oid in (700, 701):
-        return struct.pack("BB", 0x6D, 8), lambda v: b"\x08" + struct.pack("<d", v)
     def encode(v):
         raw = str(v)[:4000].encode("utf-16-le")
         return struct.pack("<H", len(raw)) + raw
@@ -233,7 +222,7 @@ def result_set(description, rows):
     out = [b"\x81", struct.pack("<H", len(columns))]
     for (type_info, _), col in zip(columns, description):
         out += [struct.pack("<IH", 0, 0x0001), type_info, b_varchar(col.name)]
-    nulls = {0x26: b"\x00", 0x6A: b"\x00", 0x6F: b"\x00", 0x68: b"\x00", 0x6D: b"\x00", 0xE7: b"\xFF\xFF"}
+    nulls = {0x26: b"\x00", 0x6A: b"\x00", 0x6F: b"\x00", 0xE7: b"\xFF\xFF"}
     for row in rows:
         out.append(b"\xD1")
         for (type_info, encode), value in zip(columns, row):
