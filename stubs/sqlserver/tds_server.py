@@ -29,9 +29,12 @@ CODE_PAGES = {0x0411: "cp932"}
 
 # ---------------------------------------------------------------- T-SQL to PostgreSQL
 
+SELECT_TOP = re.compile(r"\bSELECT\s+TOP\s*\(?\s*(\d+)\s*\)?", re.I)
+
+
 def top_to_limit(sql):
     """SELECT TOP n ... becomes SELECT ... LIMIT n, at the end of its own (sub)query."""
-    match = re.search(r"\bSELECT\s+TOP\s*\(?\s*(\d+)\s*\)?", sql, re.I)
+    match = SELECT_TOP.search(sql)
     while match:
         depth, end = 0, len(sql)
         for i in range(match.end(), len(sql)):
@@ -44,7 +47,7 @@ def top_to_limit(sql):
                 depth -= 1
         head = sql[:match.start()] + "SELECT " + sql[match.end():end].rstrip()
         sql = head + " LIMIT " + match.group(1) + sql[end:]
-        match = re.search(r"\bSELECT\s+TOP\s*\(?\s*(\d+)\s*\)?", sql, re.I)
+        match = SELECT_TOP.search(sql)
     return sql
 
 
