@@ -95,13 +95,13 @@ namespace MideRia
             // プリンターチェック
             try
             {
-                // An unusable device throws PosControlException, which is the only exception type
-                // caught here.
+                // An unusable device throws PosControlException. A printer that was not found is
+                // null, so the call throws too, and both stop the start here.
                 m_ReceiptPrinter.m_Printer.CheckHealth(Microsoft.PointOfService.HealthCheckLevel.Internal);
             }
-            catch (Microsoft.PointOfService.PosControlException ex)
+            catch (Exception ex) when (ex is Microsoft.PointOfService.PosControlException || m_ReceiptPrinter.m_Printer == null)
             {
-                Utility.Log("POSプリンタデバイスが使える状態にありません。" + ex.ErrorCode + ":" + ex.Message);
+                Utility.Log("POSプリンタデバイスが使える状態にありません。" + (ex as Microsoft.PointOfService.PosControlException)?.ErrorCode + ":" + ex.Message);
                 MessageBox.Show("POSプリンタデバイスが使える状態にありません。\r\n事前にPOSプリンタデバイスの接続／電源／用紙を確認のうえ\r\n再度アプリケーションを起動してください。\r\nアプリケーションを終了します。", "Error");
                 Application.Exit();
                 return;
@@ -121,9 +121,9 @@ namespace MideRia
                 Fjson = Fjson.Replace("MideRia.exe", "MideRia.json");
 
                 Encoding FbWriteEncode = Encoding.GetEncoding("Shift_JIS");
-                // The file opens in append mode, so it must not already exist, or the JSON lands
-                // after its old content.
-                StreamWriter tmpWriter = new StreamWriter(Fjson, true, FbWriteEncode);
+                // The file is overwritten, so one left behind by a run that was killed does not
+                // spoil the JSON.
+                StreamWriter tmpWriter = new StreamWriter(Fjson, false, FbWriteEncode);
 
                 // ここからJSONをシリアライズしStreamWriter書き込む
                 tmpWriter.WriteLine("{");
@@ -389,6 +389,9 @@ namespace MideRia
                 // the callback are handled by its own catch.
                 Utility.Log(string.Format("Cloud Firestore監視処理エラー:{0}", ex.Message));
                 MessageBox.Show("レシート出力監視中にエラーが発生しました。\r\n恐れ入りますがノースウィンド・ソリューションズまでご連絡ください。\r\nアプリケーションを終了します。", "Error");
+                // The printer is open and the tray icon shown by now, so the program ends as the
+                // tray menu's 終了 ends it.
+                ToolStripMenuItemExit_Click(sender, e);
             }
             finally
             {

@@ -166,8 +166,8 @@ namespace MideRia
         private bool InitializeCashDrawer()
         {
             Utility.Log("キャッシュドロアデバイス取得処理開始");
-            // The drawer follows the same steps. On any failure m_CashDrawer is set back to null,
-            // so OpenDrawer does nothing rather than use a device that was only partly opened.
+            // The drawer follows the same steps. On any failure m_CashDrawer is closed and set back
+            // to null, so OpenDrawer does nothing rather than use a device that was only partly opened.
             try
             {
                 PosExplorer posExplorer = new PosExplorer();
@@ -196,6 +196,15 @@ namespace MideRia
             {
                 if (m_CashDrawer != null)
                 {
+                    // A drawer that opened but could not be claimed or enabled is closed again.
+                    // Close on one that never opened throws Closed, which changes nothing.
+                    try
+                    {
+                        m_CashDrawer.Close();
+                    }
+                    catch (PosControlException)
+                    {
+                    }
                     m_CashDrawer = null;
                 }
                 Utility.Log(e.Message);
@@ -590,6 +599,9 @@ namespace MideRia
         {
             Utility.Log("領収書印刷処理開始");
 
+            // The spacing is changed several times below and is put back from formerSpacing
+            // after the rotation ends, or in the catch when a print call fails.
+            int formerSpacing = m_Printer.RecLineSpacing;
             try
             {
                 // 印字文章作成用
@@ -598,9 +610,6 @@ namespace MideRia
                 int isName = 64;
 
                 string strPrintData = "";
-                // The spacing is changed several times below and is put back from formerSpacing
-                // after the rotation ends.
-                int formerSpacing = m_Printer.RecLineSpacing;
 
                 // ###################################################################
                 // # 印字処理                                             
@@ -719,6 +728,7 @@ namespace MideRia
             {
                 // エラー処理
                 m_Printer.ClearOutput();
+                m_Printer.RecLineSpacing = formerSpacing;
                 Utility.Log(pe.Message);
             }
 
@@ -1067,6 +1077,8 @@ namespace MideRia
             }
             catch (PosControlException e)
             {
+                // エラー処理
+                m_Printer.ClearOutput();
                 Utility.Log(e.Message);
             }
 
