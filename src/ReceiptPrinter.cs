@@ -300,8 +300,8 @@ namespace MideRia
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\n");
 
                 // 来店日時・担当者
-                var jkrTime = receiptData.RaitenDateTime.Value.ToString("yyyy/MM/dd(ddd) HH:mm");
-                strPrintData = string.Format("ご来店日 {0} ", jkrTime);
+                var raitenTime = receiptData.RaitenDateTime.Value.ToString("yyyy/MM/dd(ddd) HH:mm");
+                strPrintData = string.Format("ご来店日 {0} ", raitenTime);
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|cA" + strPrintData + "\n");
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|cA担当　" + receiptData.TantouSha + "\n");
 
@@ -607,7 +607,7 @@ namespace MideRia
                 // 印字文章作成用
                 string formattedLeft = "";
                 string formattedRight = "";
-                int isName = 64;
+                int rotatedLineChars = 64;
 
                 string strPrintData = "";
 
@@ -619,15 +619,15 @@ namespace MideRia
                 m_Printer.TransactionPrint(PrinterStation.Receipt, PrinterTransactionControl.Transaction);
 
                 // Everything up to RotatePrint(Normal) prints turned 90 degrees to the right.
-                // Lines therefore run along the paper and are laid out to 64 columns (isName)
-                // rather than the device line width.
+                // Lines therefore run along the paper and are laid out to 64 columns
+                // (rotatedLineChars) rather than the device line width.
                 m_Printer.RotatePrint(PrinterStation.Receipt, PrintRotation.Right90);
 
-                string jkrTimeStr = receiptData.RaitenDateTime.Value.ToString("yyyy/MM/dd(ddd) HH:mm");
+                string raitenTimeStr = receiptData.RaitenDateTime.Value.ToString("yyyy/MM/dd(ddd) HH:mm");
                 formattedLeft = "";
 
-                formattedRight = string.Format("ご来店日 {0} ", jkrTimeStr);
-                strPrintData = MakePrintString(isName, formattedLeft, formattedRight);
+                formattedRight = string.Format("ご来店日 {0} ", raitenTimeStr);
+                strPrintData = MakePrintString(rotatedLineChars, formattedLeft, formattedRight);
 
                 m_Printer.PrintNormal(PrinterStation.Receipt, strPrintData + "\n");
                 m_Printer.RecLineSpacing = 40;
@@ -669,38 +669,38 @@ namespace MideRia
                 // These five strings stack into a box at the right of the next five lines. Every
                 // box character is full-width, so each part takes 12 columns and the parts line
                 // up.
-                string sTanpoTButtom = "┌────┐";
+                string sStampTop = "┌────┐";
                 string sShuunyu = "│収　　入│";
-                string sTanpoTkara = "│　　　　│";
+                string sStampBlank = "│　　　　│";
                 string sPaper = "│印　　紙│";
-                string sTanpoBbuttom = "└────┘";
+                string sStampBottom = "└────┘";
 
                 //店舗名ライン結びつけ
                 formattedLeft = string.Format("{0}", receiptData.Tenpo.TenpoName);
-                formattedRight = sTanpoTButtom;
+                formattedRight = sStampTop;
                 // MakePrintString places each box part flush right at 64 columns. A long store
                 // name or address wraps onto extra lines and pushes the rest of the box down.
-                strPrintData = MakePrintString(isName, formattedLeft, formattedRight);
+                strPrintData = MakePrintString(rotatedLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, strPrintData + "\n");
 
                 formattedLeft = string.Format("  {0}", receiptData.Tenpo.Address1);
                 formattedRight = sShuunyu;
-                strPrintData = MakePrintString(isName, formattedLeft, formattedRight);
+                strPrintData = MakePrintString(rotatedLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, strPrintData + "\n");
 
                 formattedLeft = string.Format("  {0}", receiptData.Tenpo.Address2);
-                formattedRight = sTanpoTkara;
-                strPrintData = MakePrintString(isName, formattedLeft, formattedRight);
+                formattedRight = sStampBlank;
+                strPrintData = MakePrintString(rotatedLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, strPrintData + "\n");
 
                 formattedLeft = string.Format("  TEL:{0}", receiptData.Tenpo.TellNumber);
                 formattedRight = sPaper;
-                strPrintData = MakePrintString(isName, formattedLeft, formattedRight);
+                strPrintData = MakePrintString(rotatedLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, strPrintData + "\n");
 
                 formattedLeft = "";
-                formattedRight = sTanpoBbuttom;
-                strPrintData = MakePrintString(isName, formattedLeft, formattedRight);
+                formattedRight = sStampBottom;
+                strPrintData = MakePrintString(rotatedLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, strPrintData + "\n");
 
                 //改行. 
@@ -753,7 +753,7 @@ namespace MideRia
                 string strPrintData = "";
 
                 // 半角右寄せ印刷基準
-                int LIMT_RIGHT = 26;
+                int LIMIT_RIGHT = 26;
 
 
                 // 半線
@@ -814,8 +814,8 @@ namespace MideRia
                         
                     m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|cA" + stSeisanFrom + "　精算分" + "\n");
                     // A reissue shows both the settlement time and the current time.
-                    var stSeigsanTo = DateTime.Now.ToString("yyyy/MM/dd(ddd) HH:mm");
-                    m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|cA" + stSeigsanTo + "　再印刷" + "\n");
+                    var stSeisanTo = DateTime.Now.ToString("yyyy/MM/dd(ddd) HH:mm");
+                    m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|cA" + stSeisanTo + "　再印刷" + "\n");
                 }
 
                 // 改行
@@ -823,14 +823,14 @@ namespace MideRia
 
                 // 現金集計
                 // 数
-                formattedLeft = MakePrintString(LIMT_RIGHT, "", "数"); ;
+                formattedLeft = MakePrintString(LIMIT_RIGHT, "", "数");
                 formattedRight = "金 ";
                 strPrintData = MakePrintString(m_Printer.RecLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|N" + strPrintData + "\n");
 
 
                 //１万円　XX枚
-                formattedLeft = MakePrintString(LIMT_RIGHT, seisanReceiptData.G1Name, seisanReceiptData.G1Count.ToString());
+                formattedLeft = MakePrintString(LIMIT_RIGHT, seisanReceiptData.G1Name, seisanReceiptData.G1Count.ToString());
                 // Amounts end in a space and the 内 lines end in ")", both one column wide, so the
                 // digits line up in one column down the report.
                 formattedRight = string.Format("\\{0:#,0} ", seisanReceiptData.G1Sum);
@@ -839,28 +839,28 @@ namespace MideRia
 
 
                 //５千円　XX枚
-                formattedLeft = MakePrintString(LIMT_RIGHT, seisanReceiptData.G2Name, seisanReceiptData.G2Count.ToString());
+                formattedLeft = MakePrintString(LIMIT_RIGHT, seisanReceiptData.G2Name, seisanReceiptData.G2Count.ToString());
                 formattedRight = string.Format("\\{0:#,0} ", seisanReceiptData.G2Sum);
                 strPrintData = MakePrintString(m_Printer.RecLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|N" + strPrintData + "\n");
 
 
                 //千円　XX枚
-                formattedLeft = MakePrintString(LIMT_RIGHT, seisanReceiptData.G3Name, seisanReceiptData.G3Count.ToString());
+                formattedLeft = MakePrintString(LIMIT_RIGHT, seisanReceiptData.G3Name, seisanReceiptData.G3Count.ToString());
                 formattedRight = string.Format("\\{0:#,0} ", seisanReceiptData.G3Sum);
                 strPrintData = MakePrintString(m_Printer.RecLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|N" + strPrintData + "\n");
 
 
                 //五百円　XX枚
-                formattedLeft = MakePrintString(LIMT_RIGHT, seisanReceiptData.G4Name, seisanReceiptData.G4Count.ToString());
+                formattedLeft = MakePrintString(LIMIT_RIGHT, seisanReceiptData.G4Name, seisanReceiptData.G4Count.ToString());
                 formattedRight = string.Format("\\{0:#,0} ", seisanReceiptData.G4Sum);
                 strPrintData = MakePrintString(m_Printer.RecLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|N" + strPrintData + "\n");
 
 
                 //百円　XX枚
-                formattedLeft = MakePrintString(LIMT_RIGHT, seisanReceiptData.G5Name, seisanReceiptData.G5Count.ToString());
+                formattedLeft = MakePrintString(LIMIT_RIGHT, seisanReceiptData.G5Name, seisanReceiptData.G5Count.ToString());
                 formattedRight = string.Format("\\{0:#,0} ", seisanReceiptData.G5Sum);
                 strPrintData = MakePrintString(m_Printer.RecLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|N" + strPrintData + "\n");
@@ -880,14 +880,14 @@ namespace MideRia
                 //化粧品集計 
                 // ##################################
                 //店販名合計１
-                formattedLeft = MakePrintString(LIMT_RIGHT, seisanReceiptData.S1Name, seisanReceiptData.S1Count.ToString());
+                formattedLeft = MakePrintString(LIMIT_RIGHT, seisanReceiptData.S1Name, seisanReceiptData.S1Count.ToString());
                 formattedRight = string.Format("\\{0:#,0} ", seisanReceiptData.S1Sum);
                 strPrintData = MakePrintString(m_Printer.RecLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|N" + strPrintData + "\n");
 
 
                 //店販名合計２
-                formattedLeft = MakePrintString(LIMT_RIGHT, seisanReceiptData.S2Name, seisanReceiptData.S2Count.ToString());
+                formattedLeft = MakePrintString(LIMIT_RIGHT, seisanReceiptData.S2Name, seisanReceiptData.S2Count.ToString());
                 formattedRight = string.Format("\\{0:#,0} ", seisanReceiptData.S2Sum);
                 strPrintData = MakePrintString(m_Printer.RecLineChars, formattedLeft, formattedRight);
                 m_Printer.PrintNormal(PrinterStation.Receipt, "\x1b|N" + strPrintData + "\n");
@@ -1204,10 +1204,8 @@ namespace MideRia
             {
                 string Line1 = "";
                 string Line2 = "";
-                int i_selectIdx = iLineChars;
 
-
-                Line1 = GetSubStringByByte(strBuf, 0, i_selectIdx);
+                Line1 = GetSubStringByByte(strBuf, 0, iLineChars);
                 Line2 = GetSubStringByByte(strBuf, LenDBCS(Line1), LenDBCS(strBuf) - LenDBCS(Line1));
 
                 // Line1 ends on a character boundary, so Line2 starts at Line1's byte length. The
@@ -1220,15 +1218,15 @@ namespace MideRia
         /// <summary>
         /// 半角/全角混在の文字列の幅（半角換算値）を取得します。
         /// </summary>
-        /// <param name="stTaregt">size計算を求める文字列</param>
+        /// <param name="stTarget">size計算を求める文字列</param>
         /// <returns>size計算結果</returns>
         // -----------------------------------------------------------------------
-        public static int LenDBCS(string stTaregt)
+        public static int LenDBCS(string stTarget)
         {
             // Shift_JIS uses one byte for a half-width character and two for a full-width one,
             // which matches the columns each takes on the receipt. Example: "担当" counts 4 and
             // "TEL:" counts 4.
-            return System.Text.Encoding.GetEncoding("SJIS").GetBytes(stTaregt).Length;
+            return System.Text.Encoding.GetEncoding("SJIS").GetBytes(stTarget).Length;
         }
 
         /// <summary>
