@@ -43,17 +43,17 @@ namespace MideRia
             }
 
             // アプリケーション設定ファイル読込（待機時間）
-            var TaikTime = 30000;
+            var TaikiTime = 30000;
             // The value is in milliseconds; the default 30000 is 30 seconds. A non-numeric setting
             // makes Convert.ToInt32 throw here.
             var cTime = ConfigurationManager.AppSettings["起動待機時間"];
             if (!string.IsNullOrEmpty(cTime))
             {
-                TaikTime = Convert.ToInt32(cTime);
+                TaikiTime = Convert.ToInt32(cTime);
             }
             // This blocks the UI thread, so the form does not respond and no tray icon shows
             // during the wait.
-            System.Threading.Thread.Sleep(TaikTime);
+            System.Threading.Thread.Sleep(TaikiTime);
 
             // MACアドレス取得
             string MACAddress = Utility.GetMACAddress();
@@ -160,7 +160,7 @@ namespace MideRia
                 bool firstCleaningDone = false;
                 var listener = Collection_DB.Listen(snapshot =>
                 {
-                    Utility.Log($"Callback received query snapshot.");
+                    Utility.Log("Callback received query snapshot.");
 
                     // 最初の呼出はドキュメント初期化のみ行う
                     if (!firstCleaningDone)

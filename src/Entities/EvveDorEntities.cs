@@ -1345,20 +1345,20 @@ GROUP BY
         /// <summary>
         /// DBの値をConvertして返す
         /// </summary>
-        public static Type ConvertDataRow<Type>(DataRow dr, string columnName)
+        public static T ConvertDataRow<T>(DataRow dr, string columnName)
         {
             if (!dr.IsNull(columnName))
             {
                 // Field<T> does not convert between types, so T must match the column's CLR type
                 // exactly (an int column read as long throws InvalidCastException); only the null
                 // case is handled here.
-                return dr.Field<Type>(columnName);
+                return dr.Field<T>(columnName);
             }
             else
             {
                 // A DB NULL becomes default(T): null for string and nullable types, but 0 for int,
                 // long and decimal, so a NULL there cannot be told apart from a stored zero.
-                return default(Type);
+                return default(T);
             }
         }
         #endregion
