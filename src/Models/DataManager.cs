@@ -55,11 +55,11 @@ namespace MideRia.Models
             // Each total starts at a non-null zero. A null operand in a lifted nullable addition
             // makes the result null. If any line's TaxAmount or TotalPrice is null, that total
             // stays null for the rest of the loop.
-            var sumTax_8 = new Decimal?(new Decimal());
-            var sumTax_10 = new Decimal?(new Decimal());
-            var sumZeikomi_8 = new Decimal?(new Decimal());
-            var sumZeikomi_10 = new Decimal?(new Decimal());
-            var sumHikazei = new Decimal?(new Decimal());
+            decimal? sumTax_8 = 0;
+            decimal? sumTax_10 = 0;
+            decimal? sumZeikomi_8 = 0;
+            decimal? sumZeikomi_10 = 0;
+            decimal? sumHikazei = 0;
 
             salesDetailList.ForEach(salesDetailData =>
             {
@@ -127,15 +127,15 @@ namespace MideRia.Models
             // The payment method list is built in a fixed order: cash, card, voucher, joined with
             // "/". A method appears only when its amount is strictly positive. If no amount is
             // positive, the result is an empty string.
-            if (result.Azukari > new Decimal())
+            if (result.Azukari > 0)
             {
                 ShiharaiKata.Add("現　金");
             }
-            if (result.Card > new Decimal())
+            if (result.Card > 0)
             {
                 ShiharaiKata.Add("カード");
             }
-            if (result.Ticket > new Decimal())
+            if (result.Ticket > 0)
             {
                 ShiharaiKata.Add("商品券");
             }
@@ -152,13 +152,13 @@ namespace MideRia.Models
             }
             else
             {
-                result.RuikeiPoint = new Decimal();
+                result.RuikeiPoint = 0;
             }
 
             // The points for this visit add Point_Add on top of the purchase points. The purchase
             // points are Point plus the visit-period bonus, as in KaiagePoint below.
-            result.KonkaiPoint = salesData.Point + (salesData.Point_Add_ComeShopTerm) + salesData.Point_Add;
-            result.KaiagePoint = salesData.Point + (salesData.Point_Add_ComeShopTerm);
+            result.KonkaiPoint = salesData.Point + salesData.Point_Add_ComeShopTerm + salesData.Point_Add;
+            result.KaiagePoint = salesData.Point + salesData.Point_Add_ComeShopTerm;
 
             result.Card1Name = salesData.CardTypesName;
             result.Card1Kin = salesData.CardPaymentPrice;
@@ -289,12 +289,12 @@ namespace MideRia.Models
                 // assigned, or the assignments there would overwrite them.
                 for (int i = 0; i < HasuuGetDataTable.Rows.Count; i++)
                 {
-                    if (HasuuGetDataTable.Rows[i]["税区分"].ToString() == "0")
+                    if (HasuuGetDataTable.Rows[i]["税区分"].ToString() == Global.TAX_TYPE_INCLUSIVE)
                     {
                         seisanReceiptData.UchiZei += EvveDorEntities.ConvertDataRow<decimal>(HasuuGetDataTable.Rows[i], "端数処理額");
                         seisanReceiptData.UchiShouHiZei += EvveDorEntities.ConvertDataRow<decimal>(HasuuGetDataTable.Rows[i], "端数処理額");
                     }
-                    if (HasuuGetDataTable.Rows[i]["税区分"].ToString() == "1")
+                    if (HasuuGetDataTable.Rows[i]["税区分"].ToString() == Global.TAX_TYPE_EXCLUSIVE)
                     {
                         seisanReceiptData.ShouHiZei += EvveDorEntities.ConvertDataRow<decimal>(HasuuGetDataTable.Rows[i], "端数処理額");
                     }
