@@ -1,8 +1,5 @@
 namespace MideRia.Entities
 {
-    /// <summary>
-    /// The class is named EmployeeMaster even though its file is named StaffMaster.
-    /// </summary>
     class EmployeeMaster
     {
         public string EmployeeCode { get; set; }
