@@ -27,7 +27,7 @@ namespace MideRia
 
         private string m_strLogicalName = "PosPrinter";                // Posレシートプリンタのデバイス論理名
         private string m_strLogicalNameForDrawer = "CashDrawer";        // キャッシュドロアのデバイス論理名
-        private int[] RecLineChars = new Int32[MAX_LINE_WIDTHS];        // 1行あたりの文字数
+        private int[] RecLineChars = new int[MAX_LINE_WIDTHS];        // 1行あたりの文字数
         private bool CanShowBitmapLogo;                                // ピットマップロゴ表示ができるか。
         private long RecLineCharsCount;                                // 1行あたりの文字数
         #endregion
